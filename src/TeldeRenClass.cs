@@ -418,6 +418,7 @@ namespace TeldeRen
                                                         if (String.Compare(reader.Name, "bitness") == 0)
                                                             int_UpdateVersionBitness = Convert.ToInt32(reader.Value);
                                                     }
+                                                    reader.MoveToElement();
                                                 }
 
                                                 if (String.Compare(reader.Name, "bit") == 0 && flagfoundrelease == true)
@@ -447,6 +448,7 @@ namespace TeldeRen
                                                     if (String.Compare(reader.Name, "build") == 0)
                                                         int_UpdateVersionBuild = Convert.ToInt32(reader.Value);
                                                 }
+                                                reader.MoveToElement();
                                                 flagreadversionattributes = false;
                                             }
 

@@ -158,6 +158,11 @@ namespace TeldeRen.Tests
             Assert.Equal(new object[] { 20, 0, 5, 2, LINKS + "lingo/20.0.5.2/lingo-win64.zip", LINKS + "lingo/20.0.5.2/lingo-win64.exe" },
                          UpdateRelease(lingo));
 
+            // The newest entry is also the first one with the installed major.
+            TeldeRenClass sameMajor = ReadVersionRelease("Lingo", "21.0.0.9", 64, 2);
+            Assert.Equal(new object[] { 21, 0, 1, 4, LINKS + "lingo/21.0.1.4/lingo-win64.zip", LINKS + "lingo/21.0.1.4/lingo-win64.exe" },
+                         UpdateRelease(sameMajor));
+
             TeldeRenClass whatsBest = ReadVersionRelease("WhatsBest", "17.0.1.2", 32, 2);
             Assert.Equal(new object[] { 18, 2, 0, 3, LINKS + "whatsbest/18.2.0.3/whatsbest-win32.zip", LINKS + "whatsbest/18.2.0.3/whatsbest-win32.exe" },
                          UpdateVersion(whatsBest));
