@@ -207,9 +207,10 @@ namespace TeldeRen
                     }
 
                     rkToggle = rkey.OpenSubKey(rpath, true);
-                    rkToggle.SetValue(namekey, "N:", RegistryValueKind.String);
                     if (rkToggle == null)
                         rc = 2;
+                    else
+                        rkToggle.SetValue(namekey, "N:", RegistryValueKind.String);
                 }
 
                 // The rest of this block needs an open key. rc 2 marks a key that could not be
