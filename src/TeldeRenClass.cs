@@ -159,8 +159,6 @@ namespace TeldeRen
         /// </summary>
         public int StepRegistry()
         {
-            bool rs64bit = true;
-
             int rc;
 
             RegistryKey rkToggle;
@@ -176,7 +174,7 @@ namespace TeldeRen
 
             // On a 64-bit OS the 64-bit view is opened explicitly. A 32-bit process then reads and
             // writes the same HKCU values as a 64-bit one.
-            if (Environment.Is64BitOperatingSystem == rs64bit)
+            if (Environment.Is64BitOperatingSystem)
                 rkey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
             else
                 rkey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
@@ -221,7 +219,7 @@ namespace TeldeRen
                     // counts, and the value is then read and written under the exact name.
                     for (int r = 0; r < rkToggle.GetValueNames().Length; r++)
                     {
-                        if (rkToggle.GetValueNames()[r].ToString().IndexOf(NAMECHECKUPDATE, 0) != -1)
+                        if (rkToggle.GetValueNames()[r].IndexOf(NAMECHECKUPDATE, 0) != -1)
                         {
                             flagtoggle = true;
                             string al = rkToggle.GetValue(namekey).ToString();
@@ -291,7 +289,7 @@ namespace TeldeRen
 
                     for (int r = 0; r < rkLanguage.GetValueNames().Length; r++)
                     {
-                        if (rkLanguage.GetValueNames()[r].ToString().IndexOf(NAMELANGUAGE, 0) != -1)
+                        if (rkLanguage.GetValueNames()[r].IndexOf(NAMELANGUAGE, 0) != -1)
                         {
                             language = rkLanguage.GetValue(namelang).ToString();
 
