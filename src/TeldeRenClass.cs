@@ -168,7 +168,7 @@ namespace TeldeRen
             string rpath, namekey, namelang;
             RegistryKey rkey;
 
-            bool flagtoggle, flaglang;
+            bool flagtoggle;
 
             rc = 0;
 
@@ -276,8 +276,6 @@ namespace TeldeRen
 
                 // The language is only read, never written. When the key or value is absent,
                 // sht_Language keeps English from StepInitialize.
-                flaglang = false;
-
                 rpath = "SOFTWARE\\QUARANIA Systems, Inc.\\Language";
                 namelang = NAMELANGUAGE;
 
