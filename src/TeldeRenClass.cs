@@ -528,7 +528,7 @@ namespace TeldeRen
                                             if (int_UpdateVersionBitness == 32 && int_ActiveBitness == 32 && flagreadversion == true ||
                                                 int_UpdateVersionBitness == 64 && int_ActiveBitness == 64 && flagreadversion == true)
                                             {
-                                                str_UpdateVersionLinkZip = string.Format("{0}", reader.Value);
+                                                str_UpdateVersionLinkZip = reader.Value;
                                                 flagreadversion = false;
                                                 flagfoundversion = false;
                                             }
@@ -541,7 +541,7 @@ namespace TeldeRen
                                                 // user already has.
                                                 if (int_UpdateReleaseMajor == int_ActiveMajor)
                                                 {
-                                                    str_UpdateReleaseLinkZip = string.Format("{0}", reader.Value);
+                                                    str_UpdateReleaseLinkZip = reader.Value;
                                                     flagreadrelease = false;
                                                     flagfoundrelease = false;
                                                 }
@@ -556,7 +556,7 @@ namespace TeldeRen
                                             if (int_UpdateVersionBitness == 32 && int_ActiveBitness == 32 && flagppost == true ||
                                                 int_UpdateVersionBitness == 64 && int_ActiveBitness == 64 && flagppost == true)
                                             {
-                                                str_UpdateVersionLinkExe = string.Format("{0}", reader.Value);
+                                                str_UpdateVersionLinkExe = reader.Value;
                                                 flagppost = false;
                                                 flagfoundversion = false;
                                             }
@@ -566,7 +566,7 @@ namespace TeldeRen
                                             {
                                                 if (int_UpdateReleaseMajor == int_ActiveMajor)
                                                 {
-                                                    str_UpdateReleaseLinkExe = string.Format("{0}", reader.Value);
+                                                    str_UpdateReleaseLinkExe = reader.Value;
                                                     flagreadreleaseexe = false;
                                                     flagfoundrelease = false;
                                                 }
