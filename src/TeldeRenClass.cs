@@ -357,7 +357,7 @@ namespace TeldeRen
                  flagreadreleaseattributes,
                  flagreadversion,
                  flagreadrelease,
-                 flagppost,
+                 flagreadversionexe,
                  flagreadreleaseexe,
                  flagfoundversion,
                  flagfoundrelease;
@@ -367,7 +367,7 @@ namespace TeldeRen
             flagreadversionattributes = true;
             flagfoundversion = true;
             flagreadversion = true;
-            flagppost = true;
+            flagreadversionexe = true;
             flagreadreleaseattributes = true;
             flagfoundrelease = true;
             flagreadrelease = true;
@@ -553,11 +553,11 @@ namespace TeldeRen
                                     {
                                         if (flag_product1 == 1 || flag_product2 == 1)
                                         {
-                                            if (int_UpdateVersionBitness == 32 && int_ActiveBitness == 32 && flagppost == true ||
-                                                int_UpdateVersionBitness == 64 && int_ActiveBitness == 64 && flagppost == true)
+                                            if (int_UpdateVersionBitness == 32 && int_ActiveBitness == 32 && flagreadversionexe == true ||
+                                                int_UpdateVersionBitness == 64 && int_ActiveBitness == 64 && flagreadversionexe == true)
                                             {
                                                 str_UpdateVersionLinkExe = reader.Value;
-                                                flagppost = false;
+                                                flagreadversionexe = false;
                                                 flagfoundversion = false;
                                             }
 
