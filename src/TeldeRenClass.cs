@@ -646,8 +646,6 @@ namespace TeldeRen
             string messupdatesrelease;
             string messupdate;
 
-            int updatemajor, activemajor, updateminor, activeminor, releaseminor;
-
             messupdate = String.Empty;
             messm = String.Empty;
             messupdates = String.Empty;
@@ -655,15 +653,12 @@ namespace TeldeRen
             messupdates2 = String.Empty;
             messupdatesrelease = String.Empty;
 
-            updatemajor = int_UpdateVersionMajor;
-            activemajor = int_ActiveMajor;
-
-            if (updatemajor > activemajor)
+            if (int_UpdateVersionMajor > int_ActiveMajor)
             {
                 flagsetmessage_update = true;
             }
             else
-                if (updatemajor < activemajor)
+                if (int_UpdateVersionMajor < int_ActiveMajor)
                 {
                     flagsetmessage_update = false;
                 }
@@ -671,15 +666,12 @@ namespace TeldeRen
                 {
                     flagsetmessage_update = false;
 
-                    updateminor = int_UpdateVersionMinor;
-                    activeminor = int_ActiveMinor;
-
-                    if (updateminor < activeminor)
+                    if (int_UpdateVersionMinor < int_ActiveMinor)
                     {
                         flagsetmessage_update = false;
                     }
                     else
-                        if (updateminor > activeminor)
+                        if (int_UpdateVersionMinor > int_ActiveMinor)
                         {
                             flagsetmessage_update = true;
                         }
@@ -687,15 +679,12 @@ namespace TeldeRen
                         {
                             flagsetmessage_update = false;
 
-                            updateminor = int_UpdateVersionRevision;
-                            activeminor = int_ActiveRevision;
-
-                            if (updateminor < activeminor)
+                            if (int_UpdateVersionRevision < int_ActiveRevision)
                             {
                                 flagsetmessage_update = false;
                             }
                             else
-                                if (updateminor > activeminor)
+                                if (int_UpdateVersionRevision > int_ActiveRevision)
                                 {
                                     flagsetmessage_update = true;
                                 }
@@ -703,15 +692,12 @@ namespace TeldeRen
                                 {
                                     flagsetmessage_update = false;
 
-                                    updateminor = int_UpdateVersionBuild;
-                                    activeminor = int_ActiveBuild;
-
-                                    if (updateminor < activeminor)
+                                    if (int_UpdateVersionBuild < int_ActiveBuild)
                                     {
                                         flagsetmessage_update = false;
                                     }
                                     else
-                                        if (updateminor > activeminor)
+                                        if (int_UpdateVersionBuild > int_ActiveBuild)
                                         {
                                             flagsetmessage_update = true;
                                         }
@@ -722,17 +708,14 @@ namespace TeldeRen
             // The release entry is considered only when its major equals the installed major. Its
             // major is 0 when no such entry was found, which skips it unless the installed major
             // is also 0.
-            if (int_UpdateReleaseMajor == activemajor)
+            if (int_UpdateReleaseMajor == int_ActiveMajor)
             {
-                releaseminor = int_UpdateReleaseMinor;
-                activeminor = int_ActiveMinor;
-
-                if (releaseminor < activeminor)
+                if (int_UpdateReleaseMinor < int_ActiveMinor)
                 {
                     flagreadrelease = false;
                 }
                 else
-                    if (releaseminor > activeminor)
+                    if (int_UpdateReleaseMinor > int_ActiveMinor)
                     {
                         flagreadrelease = true;
                     }
@@ -740,15 +723,12 @@ namespace TeldeRen
                     {
                         flagreadrelease = false;
 
-                        releaseminor = int_UpdateReleaseRevision;
-                        activeminor = int_ActiveRevision;
-
-                        if (releaseminor < activeminor)
+                        if (int_UpdateReleaseRevision < int_ActiveRevision)
                         {
                             flagreadrelease = false;
                         }
                         else
-                            if (releaseminor > activeminor)
+                            if (int_UpdateReleaseRevision > int_ActiveRevision)
                             {
                                 flagreadrelease = true;
                             }
@@ -756,15 +736,12 @@ namespace TeldeRen
                             {
                                 flagreadrelease = false;
 
-                                releaseminor = int_UpdateReleaseBuild;
-                                activeminor = int_ActiveBuild;
-
-                                if (releaseminor < activeminor)
+                                if (int_UpdateReleaseBuild < int_ActiveBuild)
                                 {
                                     flagreadrelease = false;
                                 }
                                 else
-                                    if (releaseminor > activeminor)
+                                    if (int_UpdateReleaseBuild > int_ActiveBuild)
                                     {
                                         flagreadrelease = true;
                                     }
@@ -787,11 +764,9 @@ namespace TeldeRen
 
             if (flagsetmessage_update == true)
             {
-                updatemajor = int_UpdateVersionMajor;
-
                 // A newer major needs a new license key. A newer version with the same major is
                 // offered as a release under the existing key.
-                if (updatemajor != int_ActiveMajor)
+                if (int_UpdateVersionMajor != int_ActiveMajor)
                 {
                     if (int_ReturnStatus == 1)
                         messupdates1 = string.Format("New Version {0}.{1}.{2}.{3} available * Ask for a new license key *\n\n" +
@@ -800,9 +775,7 @@ namespace TeldeRen
                                                str_UpdateVersionLinkZip, str_UpdateVersionLinkExe);
                 }
 
-                updatemajor = int_UpdateVersionMajor;
-
-                if (updatemajor == int_ActiveMajor)
+                if (int_UpdateVersionMajor == int_ActiveMajor)
                 {
                     if (int_ReturnStatus == 1)
                         messupdates2 = string.Format("New Release {0}.{1}.{2}.{3} available with the existing license key:\n\n" +
