@@ -343,15 +343,15 @@ namespace TeldeRen
             short state;
             short zipread;
             short exeread;
-            short flag_product1;
-            short flag_product2;
+            short flag_productlingo;
+            short flag_productwhatsbest;
 
             version = 0;
             state = 0;
             zipread = 0;
             exeread = 0;
-            flag_product1 = 0;
-            flag_product2 = 0;
+            flag_productlingo = 0;
+            flag_productwhatsbest = 0;
 
             bool flagreadversionattributes,
                  flagreadreleaseattributes,
@@ -393,7 +393,7 @@ namespace TeldeRen
                                         // Version data is read only after the title text has
                                         // matched the active product. The title must therefore
                                         // come before the version elements inside each product.
-                                        if (flag_product1 == 1 || flag_product2 == 1)
+                                        if (flag_productlingo == 1 || flag_productwhatsbest == 1)
                                         {
                                             if (version == 1)
                                             {
@@ -506,21 +506,21 @@ namespace TeldeRen
                                 // the product element.
                                 if (String.Compare(str_ActiveProductTitle, TITLELINGO) == 0 && String.Compare(str_ActiveProductTitle, reader.Value) == 0)
                                 {
-                                    flag_product1 = 1;
-                                    flag_product2 = 0;
+                                    flag_productlingo = 1;
+                                    flag_productwhatsbest = 0;
                                 }
 
                                 if (String.Compare(str_ActiveProductTitle, TITLEWHATSBEST) == 0 && String.Compare(str_ActiveProductTitle, reader.Value) == 0)
                                 {
-                                    flag_product1 = 0;
-                                    flag_product2 = 1;
+                                    flag_productlingo = 0;
+                                    flag_productwhatsbest = 1;
                                 }
 
                                 if (version == 1 && state == 1)
                                 {
                                     if (zipread == 1)
                                     {
-                                        if (flag_product1 == 1 || flag_product2 == 1)
+                                        if (flag_productlingo == 1 || flag_productwhatsbest == 1)
                                         {
                                             // A zip link is taken only inside a bit element whose
                                             // bitness equals the installed bitness. For example, a
@@ -551,7 +551,7 @@ namespace TeldeRen
 
                                     if (exeread == 1)
                                     {
-                                        if (flag_product1 == 1 || flag_product2 == 1)
+                                        if (flag_productlingo == 1 || flag_productwhatsbest == 1)
                                         {
                                             if (int_UpdateVersionBitness == 32 && int_ActiveBitness == 32 && flagreadversionexe == true ||
                                                 int_UpdateVersionBitness == 64 && int_ActiveBitness == 64 && flagreadversionexe == true)
@@ -589,8 +589,8 @@ namespace TeldeRen
                             {
                                 product = 0;
                                 title = 0;
-                                flag_product1 = 0;
-                                flag_product2 = 0;
+                                flag_productlingo = 0;
+                                flag_productwhatsbest = 0;
                             }
 
                             if (String.Compare(reader.Name, "version") == 0)
